@@ -3,12 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using DG.Tweening;
 using UnityEngine.UI;
-using TMPro;
 using UnityEngine.SceneManagement;
-using UnityEngine.Serialization;
-using DG.Tweening.Plugins.Options;
-using DG.Tweening.Core;
-using UnityEngine.Networking;
 
 
 public class GameController : MonoBehaviour {
