@@ -427,15 +427,14 @@ namespace UnityEngine
         public bool enabled = true;
     }
 
-    // Center and size are in world units and axis-aligned.
+    // Its size is in world units and axis-aligned, around the object's position.
     public class BoxCollider : Collider
     {
-        public Vector3 center;
         public Vector3 size = Vector3.one;
 
         internal bool Overlaps(BoxCollider other)
         {
-            Vector3 d = transform.position + center - other.transform.position - other.center;
+            Vector3 d = transform.position - other.transform.position;
             return Math.Abs(d.x) * 2 < size.x + other.size.x && Math.Abs(d.y) * 2 < size.y + other.size.y && Math.Abs(d.z) * 2 < size.z + other.size.z;
         }
     }
@@ -477,11 +476,9 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public float pitch = 1;
-        public bool isPlaying;
 
         public void Play()
         {
-            isPlaying = true;
         }
     }
 
