@@ -99,9 +99,10 @@ public static class Program
             Text text = o.GetComponent<Text>();
             Image image = o.GetComponent<Image>();
             Button button = o.GetComponent<Button>();
+            InputField field = o.GetComponent<InputField>();
             Console.WriteLine(indent + o.name
                 + (text != null ? ": " + text.text.Replace("\n", " | ") : "")
-                + (o.GetComponent<InputField>() != null ? ": [" + o.GetComponent<InputField>().text + "]" : "")
+                + (field != null ? ": [" + field.text + "]" : "")
                 + (image != null && image.fillAmount < 1 ? " fill " + image.fillAmount.ToString("0.00") : "")
                 + (image?.sprite != null ? " (" + image.sprite.name + ")" : "")
                 + (button != null && !button.interactable ? " (disabled)" : ""));
