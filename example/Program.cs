@@ -46,10 +46,11 @@ public static class Program
                 break;
             case "drag":
                 int frames = (int)Math.Round(float.Parse(words[2]) / Time.deltaTime);
+                float step = float.Parse(words[1]) / frames;
                 Input.held = true;
                 for (int i = 0; i < frames; i++)
                 {
-                    Input.mousePosition.y += float.Parse(words[1]) / frames;
+                    Input.mousePosition.y += step;
                     Engine.Frame();
                 }
                 Input.held = false;
