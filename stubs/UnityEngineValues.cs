@@ -105,7 +105,9 @@ namespace UnityEngine
     public enum SystemLanguage
     {
         Chinese,
-        English
+        English,
+        ChineseSimplified = 40,
+        ChineseTraditional
     }
 
     public static class Application
@@ -113,7 +115,13 @@ namespace UnityEngine
         public static int targetFrameRate;
         public static string persistentDataPath => Directory.GetCurrentDirectory();
         public static string streamingAssetsPath => Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
-        public static SystemLanguage systemLanguage => CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "zh" ? SystemLanguage.Chinese : SystemLanguage.English;
+        public static SystemLanguage systemLanguage => CultureInfo.CurrentUICulture.Name switch
+        {
+            "zh" => SystemLanguage.Chinese,
+            "zh-TW" or "zh-HK" or "zh-MO" or "zh-Hant" => SystemLanguage.ChineseTraditional,
+            string name when name.StartsWith("zh") => SystemLanguage.ChineseSimplified,
+            _ => SystemLanguage.English
+        };
     }
 
     public static class PlayerPrefs

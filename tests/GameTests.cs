@@ -358,10 +358,12 @@ public class GameTests
         Assert.DoesNotContain("locked", AnimalMenu.instance.animalList.text);
     }
 
-    [Fact]
-    public void TextsFollowTheSystemLanguage()
+    [Theory]
+    [InlineData("zh-CN")]
+    [InlineData("zh-TW")]
+    public void TextsFollowTheSystemLanguage(string culture)
     {
-        CultureInfo.CurrentUICulture = new CultureInfo("zh-CN");
+        CultureInfo.CurrentUICulture = new CultureInfo(culture);
         try
         {
             GameController gc = Start();

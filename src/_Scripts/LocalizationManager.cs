@@ -14,7 +14,7 @@ public class LocalizationManager : MonoBehaviour
         instance = this;
         DontDestroyOnLoad(gameObject);
 
-        language = Application.systemLanguage == SystemLanguage.Chinese ? "zh" : "en";
+        language = Application.systemLanguage is SystemLanguage.Chinese or SystemLanguage.ChineseSimplified or SystemLanguage.ChineseTraditional ? "zh" : "en";
         foreach (string line in File.ReadAllLines(Path.Combine(Application.streamingAssetsPath, language + ".txt")))
         {
             string[] pair = line.Split('=', 2);
