@@ -383,13 +383,13 @@ public class GameController : MonoBehaviour {
             if (ABTestManager.TestingAnimalUnlocks)
             {
                 List<AnimalUnlockManager.Unlockable> unlocks = AnimalUnlockManager.instance.GetUnlockedUnlockables();
-                List<GameObject> ballss = AnimalUnlockManager.instance.GetUnlockedAnimalModels();
+                List<GameObject> unlockedModels = AnimalUnlockManager.instance.GetUnlockedAnimalModels();
 
-                int rand = Random.Range(0, ballss.Count);
+                int rand = Random.Range(0, unlockedModels.Count);
 
                 unlockables.Add(unlocks[rand]);
 
-                b = Instantiate(ballss[rand], 
+                b = Instantiate(unlockedModels[rand], 
                     new Vector3(0, 0.055f, targets[0] - 0.5f * i - 5), Quaternion.identity);
             }
             else
