@@ -165,7 +165,7 @@ public class Road : MonoBehaviour
 
         if (!hasTrain && !river)
         {
-            lane = (GameObject)Instantiate(lanePrefab);
+            lane = Instantiate(lanePrefab);
             lane.transform.localScale = new Vector3((length), 0.1f, 17.5f);
             lane.transform.position = new Vector3(0, 0, centerLane);
             lane.transform.parent = transform;
@@ -192,14 +192,14 @@ public class Road : MonoBehaviour
         {
             if(UnityEngine.Random.value > 0.4f)
             {
-                GameObject prop = (GameObject)Instantiate(props[UnityEngine.Random.Range(0, props.Count)]);
+                GameObject prop = Instantiate(props[UnityEngine.Random.Range(0, props.Count)]);
                 prop.transform.position = new Vector3(-1.5f, 0, (startZ + dist / 2.0f - (length) / 2.0f));
                 prop.transform.localScale = Vector3.one;
             }
 
             if (UnityEngine.Random.value > 0.4f)
             {
-                GameObject prop = (GameObject)Instantiate(props[UnityEngine.Random.Range(0, props.Count)]);
+                GameObject prop = Instantiate(props[UnityEngine.Random.Range(0, props.Count)]);
                 prop.transform.position = new Vector3(1.5f, 0, (startZ + dist / 2.0f - (length) / 2.0f));
                 prop.transform.localScale = Vector3.one;
                 prop.transform.localScale = new Vector3(-1, 1, 1);
@@ -209,18 +209,18 @@ public class Road : MonoBehaviour
         if (hasBall)
         {//Setup cage
             dif = animalGap;
-            cage = (GameObject)Instantiate(cagePrefab, new Vector3(0, 0, transform.position.z + dist / 2.0f - (length) - 0.45f), Quaternion.identity);
+            cage = Instantiate(cagePrefab, new Vector3(0, 0, transform.position.z + dist / 2.0f - (length) - 0.45f), Quaternion.identity);
 
             GameObject ball;
             if (ABTestManager.TestingAnimalUnlocks)
             {
                 var models = AnimalUnlockManager.instance.GetUnlockedAnimalModels();
 
-                ball = (GameObject)Instantiate(models[UnityEngine.Random.Range(0, models.Count)], new Vector3(0, 0.55f / 10.0f, transform.position.z + dist / 2.0f - (length) - 0.5f), Quaternion.identity);
+                ball = Instantiate(models[UnityEngine.Random.Range(0, models.Count)], new Vector3(0, 0.55f / 10.0f, transform.position.z + dist / 2.0f - (length) - 0.5f), Quaternion.identity);
             }
             else
             {
-                ball = (GameObject)Instantiate(GameController.instance.ballModels[UnityEngine.Random.Range(0, GameController.instance.ballModels.Count)], new Vector3(0, 0.55f / 10.0f, transform.position.z + dist / 2.0f - (length) - 0.5f), Quaternion.identity);
+                ball = Instantiate(GameController.instance.ballModels[UnityEngine.Random.Range(0, GameController.instance.ballModels.Count)], new Vector3(0, 0.55f / 10.0f, transform.position.z + dist / 2.0f - (length) - 0.5f), Quaternion.identity);
             }
 
             ball.transform.eulerAngles = new Vector3(0, 180, 0);
@@ -234,15 +234,15 @@ public class Road : MonoBehaviour
 
         if (!hasTrain && !river)
         {
-            GameObject g1 = (GameObject)Instantiate(line);
-            GameObject g2 = (GameObject)Instantiate(line);
+            GameObject g1 = Instantiate(line);
+            GameObject g2 = Instantiate(line);
 
             g1.transform.position = new Vector3(0, 0.051f, lane.transform.position.z + (length) / 2.0f - ((0.02f)));
             g2.transform.position = new Vector3(0, 0.051f, lane.transform.position.z - (length) / 2.0f + ((0.02f)));
 
             for (int i = 1; i < num; i++)
             {
-                GameObject other = (GameObject)Instantiate(stripedLine);
+                GameObject other = Instantiate(stripedLine);
                 other.transform.position = new Vector3(0, 0.051f, lane.transform.position.z - (length) / 2.0f + (0.5f * i));
             }
         }
@@ -250,7 +250,7 @@ public class Road : MonoBehaviour
         {
             for(int i = 0;i < num;i++)
             {
-                GameObject other = (GameObject)Instantiate(trainTrackPrefab, new Vector3(0, 0, transform.position.z + dist / 2.0f - (length) + 0.25f + i * 0.5f), Quaternion.identity);
+                GameObject other = Instantiate(trainTrackPrefab, new Vector3(0, 0, transform.position.z + dist / 2.0f - (length) + 0.25f + i * 0.5f), Quaternion.identity);
             }
         }
 
@@ -260,7 +260,7 @@ public class Road : MonoBehaviour
 
             for (int i = 0; i < numBalls; i++)
             {
-                GameObject other = (GameObject)Instantiate(starPrefab, new Vector3(i * 0.75f, 0.2f, centerLane), Quaternion.identity);
+                GameObject other = Instantiate(starPrefab, new Vector3(i * 0.75f, 0.2f, centerLane), Quaternion.identity);
 
                 StarController.AddStar(other);
             }
@@ -268,7 +268,7 @@ public class Road : MonoBehaviour
 
         if (river)
         {
-            GameObject riverObj = (GameObject)Instantiate(riverPrefab, new Vector3(0, 0, transform.position.z + dist / 2.0f + 0.5f), Quaternion.identity);
+            GameObject riverObj = Instantiate(riverPrefab, new Vector3(0, 0, transform.position.z + dist / 2.0f + 0.5f), Quaternion.identity);
         }
 
         if (river)
@@ -276,7 +276,7 @@ public class Road : MonoBehaviour
             dist += 2;
         }
 
-        GameObject scorer = (GameObject)Instantiate(scorerPrefab, new Vector3(0, 0, transform.position.z + dist / 2.0f), Quaternion.identity);
+        GameObject scorer = Instantiate(scorerPrefab, new Vector3(0, 0, transform.position.z + dist / 2.0f), Quaternion.identity);
 
         return dist;
     }
@@ -289,12 +289,12 @@ public class Road : MonoBehaviour
 
         if (ABTestManager.TestingNewCars)
         {
-            o = (GameObject)Instantiate(newObstaclesLarge[UnityEngine.Random.Range(0, newObstaclesLarge.Count)], new Vector3(-5, 0.05f, centerLane + xOff), Quaternion.identity);
+            o = Instantiate(newObstaclesLarge[UnityEngine.Random.Range(0, newObstaclesLarge.Count)], new Vector3(-5, 0.05f, centerLane + xOff), Quaternion.identity);
             o.transform.eulerAngles = new Vector3(0, 90, 0);
         }
         else
         {
-            o = (GameObject)Instantiate(obstaclesLarge[UnityEngine.Random.Range(0, obstaclesLarge.Count)], new Vector3(-5, 0.05f, centerLane + xOff), Quaternion.identity);
+            o = Instantiate(obstaclesLarge[UnityEngine.Random.Range(0, obstaclesLarge.Count)], new Vector3(-5, 0.05f, centerLane + xOff), Quaternion.identity);
             o.transform.eulerAngles = new Vector3(0, -90, 0);
         }
 
@@ -315,12 +315,12 @@ public class Road : MonoBehaviour
 
         if (ABTestManager.TestingNewCars)
         {
-            o = (GameObject)Instantiate(newObstaclesLarge[UnityEngine.Random.Range(0, newObstaclesLarge.Count)], new Vector3(5, 0.05f, centerLane + xOff), Quaternion.identity);
+            o = Instantiate(newObstaclesLarge[UnityEngine.Random.Range(0, newObstaclesLarge.Count)], new Vector3(5, 0.05f, centerLane + xOff), Quaternion.identity);
             o.transform.eulerAngles = new Vector3(0, -90, 0);
         }
         else
         {
-            o = (GameObject)Instantiate(obstaclesLarge[UnityEngine.Random.Range(0, obstaclesLarge.Count)], new Vector3(5, 0.05f, centerLane + xOff), Quaternion.identity);
+            o = Instantiate(obstaclesLarge[UnityEngine.Random.Range(0, obstaclesLarge.Count)], new Vector3(5, 0.05f, centerLane + xOff), Quaternion.identity);
             o.transform.eulerAngles = new Vector3(0, 90, 0);
         }
 
@@ -340,12 +340,12 @@ public class Road : MonoBehaviour
 
         if(ABTestManager.TestingNewCars)
         {
-            o = (GameObject)Instantiate(newObstacles[UnityEngine.Random.Range(0, newObstacles.Count)], new Vector3(-5, 0.05f, centerLane + xOff), Quaternion.identity);
+            o = Instantiate(newObstacles[UnityEngine.Random.Range(0, newObstacles.Count)], new Vector3(-5, 0.05f, centerLane + xOff), Quaternion.identity);
             o.transform.eulerAngles = new Vector3(0, 90, 0);
         }
         else
         {
-            o = (GameObject)Instantiate(obstacles[UnityEngine.Random.Range(0, obstacles.Count)], new Vector3(-5, 0.05f, centerLane + xOff), Quaternion.identity);
+            o = Instantiate(obstacles[UnityEngine.Random.Range(0, obstacles.Count)], new Vector3(-5, 0.05f, centerLane + xOff), Quaternion.identity);
             o.transform.eulerAngles = new Vector3(0, -90, 0);
         }
 
@@ -367,12 +367,12 @@ public class Road : MonoBehaviour
 
         if (ABTestManager.TestingNewCars)
         {
-            o = (GameObject)Instantiate(newObstacles[UnityEngine.Random.Range(0, newObstacles.Count)], new Vector3(5, 0.05f, centerLane + xOff), Quaternion.identity);
+            o = Instantiate(newObstacles[UnityEngine.Random.Range(0, newObstacles.Count)], new Vector3(5, 0.05f, centerLane + xOff), Quaternion.identity);
             o.transform.eulerAngles = new Vector3(0, -90, 0);
         }
         else
         {
-            o = (GameObject)Instantiate(obstacles[UnityEngine.Random.Range(0, obstacles.Count)], new Vector3(5, 0.05f, centerLane + xOff), Quaternion.identity);
+            o = Instantiate(obstacles[UnityEngine.Random.Range(0, obstacles.Count)], new Vector3(5, 0.05f, centerLane + xOff), Quaternion.identity);
             o.transform.eulerAngles = new Vector3(0, 90, 0);
         }
 
@@ -391,7 +391,7 @@ public class Road : MonoBehaviour
     {
         float xOff = idx * 0.45f;
 
-        GameObject o = (GameObject)Instantiate(logPrefab,
+        GameObject o = Instantiate(logPrefab,
             new Vector3(5, -0.35f, centerLane + 0.25f + xOff), Quaternion.identity);
         float dur = 10 / (speeds[idx] * 1.2f);
 
@@ -408,7 +408,7 @@ public class Road : MonoBehaviour
     {
         float xOff = idx * 0.45f;
 
-        GameObject o = (GameObject)Instantiate(logPrefab, new Vector3(-5, -0.35f, centerLane + 0.25f + xOff), Quaternion.identity);
+        GameObject o = Instantiate(logPrefab, new Vector3(-5, -0.35f, centerLane + 0.25f + xOff), Quaternion.identity);
         float dur = 10 / (speeds[idx] * 1.2f);
 
         o.transform.DOMoveX(5, dur).SetEase(Ease.Linear).OnComplete(() => {
@@ -425,7 +425,7 @@ public class Road : MonoBehaviour
     {
         float xOff = -(0.5f * (spawnTimers.Count-1)) / 2.0f + idx * 0.5f;
 
-        GameObject o = (GameObject)Instantiate(trainPrefab, new Vector3(-8, 0.05f, centerLane + xOff), Quaternion.identity);
+        GameObject o = Instantiate(trainPrefab, new Vector3(-8, 0.05f, centerLane + xOff), Quaternion.identity);
         o.transform.DOMoveX(8, 6).SetEase(Ease.Linear).OnComplete(() => {
 
             spawned.Remove(o);
@@ -439,7 +439,7 @@ public class Road : MonoBehaviour
     {
         float xOff = -(0.5f * (spawnTimers.Count - 1)) / 2.0f + idx * 0.5f;
 
-        GameObject o = (GameObject)Instantiate(trainPrefab, new Vector3(8, 0.05f, centerLane + xOff), Quaternion.identity);
+        GameObject o = Instantiate(trainPrefab, new Vector3(8, 0.05f, centerLane + xOff), Quaternion.identity);
         o.transform.DOMoveX(-8, 6).SetEase(Ease.Linear).OnComplete(()=> {
 
             spawned.Remove(o);
@@ -453,7 +453,7 @@ public class Road : MonoBehaviour
     {
         float xOff = -(0.5f * (spawnTimers.Count - 1)) / 2.0f + idx * 0.5f;
 
-        GameObject o = (GameObject)Instantiate(starPrefab, new Vector3(8, 0.25f, centerLane + xOff), Quaternion.identity);
+        GameObject o = Instantiate(starPrefab, new Vector3(8, 0.25f, centerLane + xOff), Quaternion.identity);
         o.transform.DOMoveX(-8, 8).SetEase(Ease.Linear).OnComplete(() => {
             
             Destroy(o);
@@ -464,7 +464,7 @@ public class Road : MonoBehaviour
     {
         float xOff = -(0.5f * (spawnTimers.Count - 1)) / 2.0f + idx * 0.5f;
 
-        GameObject o = (GameObject)Instantiate(starPrefab, new Vector3(-8, 0.25f, centerLane + xOff), Quaternion.identity);
+        GameObject o = Instantiate(starPrefab, new Vector3(-8, 0.25f, centerLane + xOff), Quaternion.identity);
         o.transform.DOMoveX(8, 8).SetEase(Ease.Linear).OnComplete(() => {
 
             Destroy(o);
