@@ -290,7 +290,7 @@ public class GameController : MonoBehaviour {
         int numSegs = GetNumSegs(levelNumber);
         float s = 128f/(numSegs * 40f);
         progressOverlay.sizeDelta = new Vector2(40 * numSegs, progressOverlay.sizeDelta.y);
-        progressOverlay.GetComponent<RectTransform>().localScale = new Vector2(s, progressOverlay.localScale.y);
+        progressOverlay.localScale = new Vector2(s, progressOverlay.localScale.y);
 
         currLvlText.text = LocalizationManager.instance.GetLocalizedValueReplace("level", "#", levelNumber.ToString());
         nextLvlText.text = (levelNumber + 1).ToString();
@@ -828,7 +828,6 @@ public class GameController : MonoBehaviour {
                 camOffset = this.cameraOffset.z;
             }
 
-            Vector3 cameraTarget = new Vector3(this.cam.position.x, this.cam.position.y, this.targets[0] - camOffset);
             float temp = balls.Count * 0.12f;
             if (targets.Count == 1)
             {
@@ -993,8 +992,7 @@ public class GameController : MonoBehaviour {
 
     private bool IsRewardAd()
     {
-        bool data = jo.Call<bool>("hasVideoAds");
-        return data;
+        return jo.Call<bool>("hasVideoAds");
     }
     
     private void Android_video(string code)

@@ -250,7 +250,7 @@ public class Road : MonoBehaviour
         {
             for(int i = 0;i < num;i++)
             {
-                GameObject other = Instantiate(trainTrackPrefab, new Vector3(0, 0, transform.position.z + dist / 2.0f - (length) + 0.25f + i * 0.5f), Quaternion.identity);
+                Instantiate(trainTrackPrefab, new Vector3(0, 0, transform.position.z + dist / 2.0f - (length) + 0.25f + i * 0.5f), Quaternion.identity);
             }
         }
 
@@ -268,7 +268,7 @@ public class Road : MonoBehaviour
 
         if (river)
         {
-            GameObject riverObj = Instantiate(riverPrefab, new Vector3(0, 0, transform.position.z + dist / 2.0f + 0.5f), Quaternion.identity);
+            Instantiate(riverPrefab, new Vector3(0, 0, transform.position.z + dist / 2.0f + 0.5f), Quaternion.identity);
         }
 
         if (river)
@@ -276,7 +276,7 @@ public class Road : MonoBehaviour
             dist += 2;
         }
 
-        GameObject scorer = Instantiate(scorerPrefab, new Vector3(0, 0, transform.position.z + dist / 2.0f), Quaternion.identity);
+        Instantiate(scorerPrefab, new Vector3(0, 0, transform.position.z + dist / 2.0f), Quaternion.identity);
 
         return dist;
     }
