@@ -828,12 +828,12 @@ public class GameController : MonoBehaviour {
                 camOffset = this.cameraOffset.z;
             }
 
-            float temp = balls.Count * 0.12f;
+            float camMoveTime = balls.Count * 0.12f;
             if (targets.Count == 1)
             {
-                temp = 0.5f;
+                camMoveTime = 0.5f;
             }
-            this.cam.DOMoveZ(this.targets[0] - camOffset, Mathf.Max(1f, temp))
+            this.cam.DOMoveZ(this.targets[0] - camOffset, Mathf.Max(1f, camMoveTime))
             .SetDelay(0.5f)
             .OnComplete(()=> {
                 lastTargetZ = targets[0];
@@ -1006,17 +1006,17 @@ public class GameController : MonoBehaviour {
     }
     private void Success_video()
     {
-        float temp = 0;
+        float cageOffset = 0;
 
         if (lastWasCage)
         {
-            temp = animalGap;
+            cageOffset = animalGap;
         }
         for (int i = numBallsAcross; i < balls.Count; i++)
         {
             balls[i].transform.DOKill();
             balls[i].transform.position = new Vector3(0, balls[i].transform.position.y, 
-                lastTargetZ - (i - numBallsAcross) * animalGap + temp);
+                lastTargetZ - (i - numBallsAcross) * animalGap + cageOffset);
             balls[i].GetComponent<Animator>().SetTrigger("Idle");
             balls[i].transform.eulerAngles = Vector3.zero;
             balls[i].GetComponent<Ball>().Revive();
